@@ -1,6 +1,7 @@
 using Brirelia.BuildingBlocks.IntegrationEvents.Store.Helpers;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Metadata;
 using Microsoft.EntityFrameworkCore.Migrations;
 using Xunit;
 
@@ -13,7 +14,7 @@ namespace Brirelia.BuildingBlocks.IntegrationEvents.Store.Tests
         {
             using var context = new IntegrationEventLogContextDesignTimeFactory().CreateDbContext(new string[0]);
 
-            Assert.Null(context.Model.GetDefaultSchema());
+            Assert.Null(context.GetService<IDesignTimeModel>().Model.GetDefaultSchema());
             Assert.IsType<DbSchemaAwareMigrationAssembly>(context.GetService<IMigrationsAssembly>());
             var script = context.Database.GenerateCreateScript();
             Assert.Contains("CREATE TABLE [IntegrationEventLog]", script);
