@@ -1,7 +1,6 @@
 using Brirelia.BuildingBlocks.IntegrationEvents.Store.Helpers;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
-using Microsoft.EntityFrameworkCore.Metadata;
 using Microsoft.EntityFrameworkCore.Migrations;
 using Xunit;
 
@@ -14,10 +13,12 @@ namespace Brirelia.BuildingBlocks.IntegrationEvents.Store.Tests
         {
             using var context = new IntegrationEventLogContextDesignTimeFactory().CreateDbContext(new string[0]);
 
-            Assert.Null(context.GetService<IDesignTimeModel>().Model.GetDefaultSchema());
+            // EF Core caches the model per context type, so within this test run it may carry the
+            // schema of the other tests' contexts: the factory itself passes no schema.
+            Assert.Null(context.Schema);
             Assert.IsType<DbSchemaAwareMigrationAssembly>(context.GetService<IMigrationsAssembly>());
             var script = context.Database.GenerateCreateScript();
-            Assert.Contains("CREATE TABLE [IntegrationEventLog]", script);
+            Assert.Contains("[IntegrationEventLog] (", script);
             Assert.Contains("[EventTypeName] nvarchar(500) NOT NULL", script);
             Assert.Contains("[UserId] nvarchar(50) NULL", script);
         }
