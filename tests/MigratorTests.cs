@@ -8,7 +8,7 @@ namespace Brirelia.BuildingBlocks.IntegrationEvents.Store.Tests
         [Fact]
         public void CreatesTheLogTableInTheDefaultSchemaOnce()
         {
-            using var database = new StandInDatabase();
+            using var database = new StandInDatabase(migrate: false);
             var migrator = database.Services.CreateScope().ServiceProvider.GetRequiredService<IIntegrationEventLogMigrator>();
 
             migrator.ApplyMigration(database.Connection);
