@@ -1,4 +1,3 @@
-using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
 using Microsoft.Extensions.DependencyInjection;
@@ -40,19 +39,10 @@ namespace Brirelia.BuildingBlocks.IntegrationEvents.Store.Tests
         public List<IntegrationEventLogEntry> Rows() =>
             Services.CreateScope().ServiceProvider.GetRequiredService<IntegrationEventLogContext>().IntegrationEventLogs.AsNoTracking().ToList();
 
-        public object Query(string sql)
-        {
-            using var command = new SqliteConnection("Data Source=" + _file).CreateCommand();
-            command.Connection.Open();
-            command.CommandText = sql;
-            return command.ExecuteScalar();
-        }
-
         public void Dispose()
         {
             Services.Dispose();
             Connection.Dispose();
-            SqliteConnection.ClearAllPools();
             File.Delete(_file);
         }
     }

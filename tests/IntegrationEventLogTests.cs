@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Brirelia.BuildingBlocks.IntegrationEvents.Store.Tests
 {
-    public class StoreTests
+    public class IntegrationEventLogTests
     {
         public class OrderPlaced
         {
@@ -29,6 +29,19 @@ namespace Brirelia.BuildingBlocks.IntegrationEvents.Store.Tests
             var context = scope.GetRequiredService<IntegrationEventLogContext>();
             Assert.Same(database.Connection, context.Database.GetDbConnection());
             Assert.Equal("integrationevents", context.Model.GetDefaultSchema());
+        }
+
+        [Fact]
+        public void MigratorCreatesTheLogTableInTheDefaultSchemaOnce()
+        {
+            using var database = new StandInDatabase(migrate: false);
+            var scope = database.Services.CreateScope().ServiceProvider;
+
+            scope.GetRequiredService<IIntegrationEventLogMigrator>().ApplyMigration(database.Connection);
+            scope.GetRequiredService<IIntegrationEventLogMigrator>().ApplyMigration(database.Connection);
+
+            Assert.Empty(database.Rows());
+            Assert.Equal(new[] { "20261218000000_InitialCreate" }, scope.GetRequiredService<IntegrationEventLogContext>().Database.GetAppliedMigrations());
         }
 
         [Fact]
