@@ -92,21 +92,32 @@ namespace Brirelia.BuildingBlocks.IntegrationEvents.Store.Tests
         }
 
         [Fact]
-        public async Task MarkingPublishedCountsEachSend()
+        public async Task MarkEventAsPublishedCountsEachSend()
+        {
+            using var database = new StandInDatabase();
+
+            await database.InTransaction(async (store, transaction) =>
+            {
+                var id = await store.SaveEventAsync(Placed(1), "user-1", transaction);
+                await store.MarkEventAsPublishedAsync(id, transaction);
+                await store.MarkEventAsPublishedAsync(id, transaction);
+            });
+
+            var row = Assert.Single(database.Rows());
+            Assert.Equal((IntegrationEventState.Published, 2), (row.State, row.TimesSent));
+        }
+
+        [Fact]
+        public async Task MarkEventsAsPublishedMarksTheKnownIds()
         {
             using var database = new StandInDatabase();
             var ids = new List<Guid>();
 
-            await database.InTransaction(async (store, transaction) =>
-            {
-                ids.AddRange(await store.SaveEventsAsync(new[] { Placed(1), Placed(2), Placed(3), Placed(4) }, "user-1", transaction));
-                await store.MarkEventAsPublishedAsync(ids[0], transaction);
-                await store.MarkEventAsPublishedAsync(ids[0], transaction);
-            });
-            await database.InTransaction((store, transaction) => store.MarkEventsAsPublishedAsync(new List<Guid> { ids[1], ids[2], Guid.NewGuid() }, transaction));
+            await database.InTransaction(async (store, transaction) => ids.AddRange(await store.SaveEventsAsync(new[] { Placed(1), Placed(2), Placed(3) }, "user-1", transaction)));
+            await database.InTransaction((store, transaction) => store.MarkEventsAsPublishedAsync(new List<Guid> { ids[0], ids[1], Guid.NewGuid() }, transaction));
 
             var rows = database.Rows();
-            Assert.Equal(new[] { (IntegrationEventState.Published, 2), (IntegrationEventState.Published, 1), (IntegrationEventState.Published, 1), (IntegrationEventState.NotPublished, 0) },
+            Assert.Equal(new[] { (IntegrationEventState.Published, 1), (IntegrationEventState.Published, 1), (IntegrationEventState.NotPublished, 0) },
                 ids.Select(id => rows.Single(row => row.Id == id)).Select(row => (row.State, row.TimesSent)));
         }
 
