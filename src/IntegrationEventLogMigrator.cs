@@ -35,7 +35,7 @@ namespace Brirelia.BuildingBlocks.IntegrationEvents.Store
                 })
                 .ReplaceService<Microsoft.EntityFrameworkCore.Migrations.IMigrationsAssembly, DbSchemaAwareMigrationAssembly>();
 
-            var context = new IntegrationEventLogContext(optionsBuilder.Options, new DbContextSchema(_schema.Name));
+            using var context = new IntegrationEventLogContext(optionsBuilder.Options, new DbContextSchema(_schema.Name));
             context.Database.Migrate();
         }
     }

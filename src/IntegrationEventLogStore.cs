@@ -77,6 +77,10 @@ namespace Brirelia.BuildingBlocks.IntegrationEvents.Store
 
             var eventLogEntry = await _integrationEventLogContext.IntegrationEventLogs.FirstOrDefaultAsync(ie => ie.Id == eventId);
 
+            // An id with no matching row is skipped, as in MarkEventsAsPublishedAsync.
+            if (eventLogEntry == null)
+                return;
+
             // The count grows on every marking; an entry marked twice shows 2 sends.
             eventLogEntry.TimesSent++;
             eventLogEntry.State = IntegrationEventState.Published;
